@@ -1,0 +1,13 @@
+using System;
+
+namespace EVSANO.DataAccess.Interfaces
+{
+    public interface IDataTransaction
+    {
+        Guid TransactionId { get; }
+
+        void Commit();
+
+        void Rollback();
+    }
+}

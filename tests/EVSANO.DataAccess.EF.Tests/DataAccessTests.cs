@@ -28,12 +28,12 @@ namespace EVSANO.DataAccess.EF.Tests
         [Fact]
         public async Task PrepareDatabaseSeedsAdminAndRestoresItsPasswordAndRole()
         {
-            var name = Guid.NewGuid().ToString();
             var provider = new ServiceCollection()
                 .AddLogging()
-                .AddDbContext<ApplicationDbContext>(options => options.UseInMemoryDatabase(name))
+                .AddDbContext<ApplicationDbContext>(options => options.UseInMemoryDatabase("prepare"))
                 .AddIdentityCore<ApplicationUser>().AddRoles<IdentityRole>().AddEntityFrameworkStores<ApplicationDbContext>()
                 .Services.BuildServiceProvider();
+            Environment.SetEnvironmentVariable("EVSANO_ADMIN_PASSWORD", "S3cret-pw");
             UserManager<ApplicationUser> Users() => provider.CreateScope().ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>();
 
             WebHostExtensions.PrepareDatabase<ApplicationDbContext>(provider.CreateScope());
@@ -46,7 +46,7 @@ namespace EVSANO.DataAccess.EF.Tests
             WebHostExtensions.PrepareDatabase<ApplicationDbContext>(provider.CreateScope(), new List<string> { "ADMIN", "USER" });
             users = Users();
             admin = await users.FindByNameAsync("admin@mail.example");
-            Assert.True(await users.CheckPasswordAsync(admin, "Pa$$w0rd"));
+            Assert.True(await users.CheckPasswordAsync(admin, "S3cret-pw"));
             Assert.True(await users.IsInRoleAsync(admin, "ADMIN"));
             var roles = provider.CreateScope().ServiceProvider.GetRequiredService<ApplicationDbContext>().Roles.Select(x => x.Name);
             Assert.Equal(new[] { "ADMIN", "USER" }, roles.OrderBy(x => x));

@@ -11,7 +11,7 @@ namespace EVSANO.DataAccess.EF.Extensions
     public static class WebHostExtensions
     {
         private const string AdminName = "admin@mail.example";
-        private const string AdminPassword = "Pa$$w0rd";
+        private static string AdminPassword => System.Environment.GetEnvironmentVariable("EVSANO_ADMIN_PASSWORD");
         
         public static void PrepareDatabase<T>(IServiceScope scope, List<string> roles = null) where T : ApplicationDbContext
         {

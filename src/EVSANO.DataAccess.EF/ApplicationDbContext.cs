@@ -21,7 +21,7 @@ namespace EVSANO.DataAccess.EF
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             base.OnModelCreating(modelBuilder);
-            modelBuilder.Entity<TwoFactorToken>().HasKey(c => new { UserId = c.UserId, Purpose = c.Purpose });
+            modelBuilder.Entity<TwoFactorToken>().HasKey(c => new { c.UserId, c.Purpose });
         }
     }
 }
